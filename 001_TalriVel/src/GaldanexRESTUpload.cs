@@ -18,7 +18,7 @@ namespace TalriVel
 {
     public class GaldanexRESTUpload
     {
-        private static string solterelConfigFile = "Goorooconfig.xml";
+        private static string solterelConfigFile = "SolterelConfig.xml";
         private static string galdanexDateSettings = "DateSettings.csv";
         private readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         private Progress myprogress;

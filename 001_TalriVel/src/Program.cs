@@ -1,6 +1,8 @@
 using CommandLine;
 using System.Linq;
 
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace TalriVel
 {
     internal class Options
