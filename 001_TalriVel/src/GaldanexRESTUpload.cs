@@ -40,7 +40,7 @@ namespace TalriVel
         private int totalreportcount = 0;
         public GaldanexRESTUpload(string path)
         {
-            inputPath = path;
+            inputPath = string.IsNullOrWhiteSpace(path) ? path : Path.GetFullPath(path);
         }
         private string pathToGaldanexConfig => ResolvedPath(solterelConfigFile);
         private string WritePath => ResolvedPath(importConfig.WritePath);
