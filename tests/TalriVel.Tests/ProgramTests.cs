@@ -75,7 +75,7 @@ namespace TalriVel.Tests
             Directory.Delete(folder, true);
         }
 
-        private ImportConfig WriteConfig(Action<ImportConfig> change)
+        private void WriteConfig(Action<ImportConfig> change)
         {
             var config = new ImportConfig
             {
@@ -96,7 +96,6 @@ namespace TalriVel.Tests
             {
                 new XmlSerializer(typeof(ImportConfig)).Serialize(writer, config);
             }
-            return config;
         }
 
         private (int ExitCode, string Output) RunProgram()
