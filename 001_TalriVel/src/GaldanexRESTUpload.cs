@@ -241,7 +241,7 @@ namespace TalriVel
                                 LogMessage($"                                 ", true, null, false);
                             }
 
-                            notdone = mylist.Any(x => x.Progress < 100 || (x.Progress >= 100 && !x.Complete));
+                            notdone = mylist.Any(x => x.ErrorMessage == null && (x.Progress < 100 || (x.Progress >= 100 && !x.Complete)));
 
                             Thread.Sleep(5000);
 
@@ -253,6 +253,7 @@ namespace TalriVel
                         catch (Exception ex)
                         {
                             LogMessage("Connection Lost ", true, ex);
+                            Thread.Sleep(5000);
                         }
                     } while (notdone);
 
@@ -436,6 +437,10 @@ namespace TalriVel
                     }
                     else
                     {
+                        if (!asyncResponse.Result.IsSuccessStatusCode)
+                        {
+                            throw CreateException("API response: " + asyncResponse.Result.StatusCode.ToString());
+                        }
                         LogMessage("Processing file in the background; you will be notified when it is complete.", true);
                         UpdateProgress(importConfig.Username);
                     }
@@ -469,7 +474,7 @@ namespace TalriVel
                 string endpath = ResolvedPath(prog.ClientPath);
                 fileBytes = myprogress.GetFile(prog.Id);
                 string fullpath = Path.Combine(endpath, "GaldanexData.zip");
-                bool save = true;
+                bool save = fileBytes != null;
                 if (fileBytes != null)
                 {
                     if (!Directory.Exists(endpath))
@@ -487,9 +492,7 @@ namespace TalriVel
                     {
                         if (File.Exists(fullpath))
                         {
-                            Console.SetCursorPosition(0, Console.CursorTop);
-                            LogMessage("File Saved: " + fullpath, true);
-                            continue;
+                            File.Delete(fullpath);
                         }
 
                         FileStream stream = File.OpenWrite(fullpath);
@@ -662,7 +665,6 @@ namespace TalriVel
                 do
                 {
                     sourceLine = null;
-                    count++;
                     sourceLine = reader.ReadLine();
                     if (sourceLine == null)
                     {
@@ -674,6 +676,10 @@ namespace TalriVel
                         if (emptyline.Length == 0)
                         {
                             empty = true;
+                        }
+                        else
+                        {
+                            count++;
                         }
                     }
                 } while (!empty);
@@ -719,7 +725,7 @@ namespace TalriVel
             } // defaults to yes for unattended mode
             else
             {
-                result = Console.ReadLine();
+                result = Console.ReadLine() ?? string.Empty;
             }
             if (result.Length > 0)
             {

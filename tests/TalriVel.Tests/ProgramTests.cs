@@ -5,7 +5,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -48,9 +50,14 @@ namespace TalriVel.Tests
 
         public string GetAPIProgress(string username)
         {
+            return Call("GetAPIProgress", ("username", username));
+        }
+
+        public string Call(string method, params (string Name, string Value)[] parameters)
+        {
             using var client = new HttpClient();
-            var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = username });
-            return client.PostAsync($"{Address}/Progress/GetAPIProgress", form).Result.Content.ReadAsStringAsync().Result;
+            var form = new FormUrlEncodedContent(parameters.Select(p => new KeyValuePair<string, string>(p.Name, p.Value)));
+            return client.PostAsync($"{Address}/Progress/{method}", form).Result.Content.ReadAsStringAsync().Result;
         }
 
         public void Dispose()
@@ -98,7 +105,7 @@ namespace TalriVel.Tests
             }
         }
 
-        private (int ExitCode, string Output) RunProgram()
+        private (int ExitCode, string Output) RunProgram(string input = "")
         {
             // a relative folder, as a user types it
             var info = new ProcessStartInfo("dotnet", $"TalriVel.dll -p \"{Path.GetRelativePath(AppContext.BaseDirectory, folder)}\"")
@@ -109,11 +116,17 @@ namespace TalriVel.Tests
                 RedirectStandardError = true,
             };
             using Process program = Process.Start(info);
+            program.StandardInput.Write(input);
             program.StandardInput.Close();
             var error = program.StandardError.ReadToEndAsync();
-            string output = program.StandardOutput.ReadToEnd();
-            Assert.True(program.WaitForExit(120000));
-            return (program.ExitCode, output + error.Result);
+            var output = program.StandardOutput.ReadToEndAsync();
+            bool exited = program.WaitForExit(120000);
+            if (!exited)
+            {
+                program.Kill(true);
+            }
+            Assert.True(exited, "the program did not end");
+            return (program.ExitCode, output.Result + error.Result);
         }
 
         [Fact]
@@ -133,6 +146,45 @@ namespace TalriVel.Tests
             Assert.False(File.Exists(Path.Combine(folder, "results", "GaldanexData.zip")));
             Assert.DoesNotContain(File.ReadAllLines(Path.Combine(folder, "data", "waitlist.csv")), l => string.IsNullOrWhiteSpace(l.Replace(",", "")));
             Assert.Equal("[]", service.GetAPIProgress(username));
+        }
+
+        [Fact]
+        public void AFailedUploadIsReportedAndDoesNotHoldUpTheNextRun()
+        {
+            WriteConfig(c => c.ServiceAddress = service.Address + "/missing");
+
+            var (exitCode, output) = RunProgram();
+
+            Assert.NotEqual(0, exitCode);
+            Assert.Contains("API response: NotFound", output);
+
+            WriteConfig(c => { });
+
+            (exitCode, output) = RunProgram();
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Processing Error: API response: NotFound", output);
+            Assert.True(File.Exists(Path.Combine(folder, "results", "Summary.csv")));
+        }
+
+        [Fact]
+        public void AFinishedDatasetWithoutAFileIsNotReportedSaved()
+        {
+            WriteConfig(c => c.RunUnattended = false);
+            // a dataset whose processing failed: finished, with no file to download
+            string id = service.Call("NewProgress", ("username", username));
+            using (var client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes($"{username}:secret:False:{id}:results:False:0:0")));
+                client.PostAsync(service.Address + "/upload", new MultipartFormDataContent { { new ByteArrayContent(new byte[0]), "GaldanexData", "GaldanexData.zip" } }).Wait();
+            }
+
+            // yes to the download, then the input ends
+            var (exitCode, output) = RunProgram("Y\n");
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Do you want to save for Later?", output);
+            Assert.DoesNotContain("Files Saved", output);
         }
 
         [Fact]
