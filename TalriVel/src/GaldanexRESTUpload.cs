@@ -82,7 +82,7 @@ namespace TalriVel
             }
 
             myprogress = new Progress();
-            int GetAnyComplete = CompleteDatasets(importConfig.Username);
+            int readyCount = CompleteDatasets(importConfig.Username);
             RunUnattended = importConfig.RunUnattended;
 
             bool upload = true;
@@ -103,9 +103,9 @@ namespace TalriVel
                 question2 = "Would you like to upload a new dataset?";
             }
 
-            if (GetAnyComplete > 0)
+            if (readyCount > 0)
             {
-                string question1 = $"You have {GetAnyComplete} dataset{(GetAnyComplete == 1 ? string.Empty : "s")} ready to download. {message}";
+                string question1 = $"You have {readyCount} dataset{(readyCount == 1 ? string.Empty : "s")} ready to download. {message}";
 
                 if (YesNo(question1)) // ask before downloading datasets
                 {
@@ -627,10 +627,10 @@ namespace TalriVel
                 if (success)
                 {
                     zip.AddFile(pathToGaldanexConfig);
-                    string dataSettingsPath = ResolvedPath(Path.Combine(importConfig.DataPath, galdanexDateSettings));
-                    if (File.Exists(dataSettingsPath))
+                    string dateSettingsPath = ResolvedPath(Path.Combine(importConfig.DataPath, galdanexDateSettings));
+                    if (File.Exists(dateSettingsPath))
                     {
-                        zip.AddFile(dataSettingsPath);
+                        zip.AddFile(dateSettingsPath);
                     }
                     zip.Save(memoryStream);
                 }

@@ -25,9 +25,9 @@ namespace TalriVel
                                 path = o.InputPath;
                             }
                         })
-                .WithNotParsed<Options>((no) =>
+                .WithNotParsed<Options>(errors =>
                 {
-                    stop = no.Any(e => e.StopsProcessing);
+                    stop = errors.Any(e => e.StopsProcessing);
                 });
 
             if (stop)
