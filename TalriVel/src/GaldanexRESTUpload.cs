@@ -162,7 +162,6 @@ namespace TalriVel
                     {
                         try
                         {
-                            int position = Console.CursorTop;
                             if (first)
                             {
                                 progresscursorposition = Console.CursorTop;
@@ -192,7 +191,7 @@ namespace TalriVel
                                 ClearLine();
                                 if (item.Complete)
                                 {
-                                    message = $"{item.DatasetName}: {"Ready For Download"}";
+                                    message = $"{item.DatasetName}: Ready For Download";
                                 }
                                 else
                                 {
@@ -269,11 +268,9 @@ namespace TalriVel
 
         public void ClearLine()
         {
-            string ClearStrng = new string(' ', 130);
-            int carret = 0;
-            carret = Console.CursorTop;
-            LogMessage(ClearStrng, true, null, false);
-            Console.SetCursorPosition(0, carret);
+            int cursorTop = Console.CursorTop;
+            LogMessage(new string(' ', 130), true, null, false);
+            Console.SetCursorPosition(0, cursorTop);
         }
 
         public bool InProgress(string username)
@@ -295,8 +292,7 @@ namespace TalriVel
                 Stream zipstream = CreateZipFile();
                 if (string.IsNullOrEmpty(missingfile))
                 {
-                    Task task = UploadData(zipstream);
-                    task.Wait();
+                    UploadData(zipstream).Wait();
                 }
                 else
                 {
@@ -457,8 +453,7 @@ namespace TalriVel
         private void DownloadCompleteDatasets(string username)
         {
             Progress myprogress = new Progress();
-            List<UserProgress> mylist = new List<UserProgress>();
-            mylist = JsonConvert.DeserializeObject<List<UserProgress>>(myprogress.GetCompleteList(username));
+            List<UserProgress> mylist = JsonConvert.DeserializeObject<List<UserProgress>>(myprogress.GetCompleteList(username));
 
             byte[] fileBytes;
             List<int> success = new List<int>();
@@ -657,23 +652,20 @@ namespace TalriVel
 
         private void GetRowCount(string filePath)
         {
-            string sourceLine = "";
             int count = 0;
             bool empty = false;
             using (TextReader reader = File.OpenText(filePath))
             {
                 do
                 {
-                    sourceLine = null;
-                    sourceLine = reader.ReadLine();
+                    string sourceLine = reader.ReadLine();
                     if (sourceLine == null)
                     {
                         empty = true;
                     }
                     else
                     {
-                        string emptyline = sourceLine.Replace(",", "");
-                        if (emptyline.Length == 0)
+                        if (sourceLine.Replace(",", "").Length == 0)
                         {
                             empty = true;
                         }
